@@ -150,7 +150,7 @@ namespace ModelCheckUtility
                 DetectionFlags flag = DetectionFlags.ReadySHAREAndUPnp;
                 List<string> lisrofModels = new List<string>();
                 int models = 8;
-                string filePath = AppDomain.CurrentDomain.BaseDirectory + "\\ModelCheckSettings.xml";
+                string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelCheckSettings.xml");
 
                 string jsonFilePath = string.Empty;
                 List<string> targetModels = new List<string>();
