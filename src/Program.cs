@@ -256,7 +256,10 @@ namespace ModelCheckUtility
                     model = GetValue("Model", fullText);
                     level = GetValue("ReadyShareSupportedLevel", fullText);
 
-                     actual = int.Parse(level);
+                    if (string.IsNullOrEmpty(level) == false)
+                    {
+                        actual = int.Parse(level);
+                    }
                 }
 
                 //get the host name from the URL address
@@ -504,6 +507,10 @@ namespace ModelCheckUtility
         }
         private static string GetValue(string key, string fullText)
         {
+            if (fullText.IndexOf(key + "=") < 0)
+            {
+                return string.Empty;
+            }
             string str = fullText.Substring(fullText.IndexOf(key + "=") + key.Length + 1);
             if (str.Contains("\r"))
             {

@@ -95,6 +95,9 @@ namespace ModelCheckUtility.Tests
             XElement ids = Assert.Single(device.Descendants("DeviceIds"));
             Assert.Equal("127.0.0.1", (string)ids.Element("IPAddress"));
             Assert.Equal("00-00-00-00-00-00", (string)ids.Element("MAC"));
+
+            // a page without ReadyShareSupportedLevel passes when the level isn't checked
+            Assert.Equal(new[] { "R7000" }, ModelNumbers(Run(Settings(1, 0), "-u", "http://localhost/nolevel.htm", "-m", "R7000").Result));
         }
 
         [Fact]
