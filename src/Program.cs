@@ -78,7 +78,7 @@ namespace ModelCheckUtility
             Console.WriteLine(string.Format("Found {0} devices, Search Completed.", devices.Count));
             Console.WriteLine();
 
-            ManagedUPnP.Devices foundDevies = new ManagedUPnP.Devices();
+            ManagedUPnP.Devices foundDevices = new ManagedUPnP.Devices();
             foreach (ManagedUPnP.Device device in devices)
             {
                 try
@@ -130,12 +130,12 @@ namespace ModelCheckUtility
                         Console.WriteLine(string.Format("                   Free space =  {0}", childInfo.FreeSpace.ToString()));
                         Console.WriteLine();
                     }
-                    foundDevies.Add(device);
+                    foundDevices.Add(device);
                 }
                 catch
                 { }
             }
-            return foundDevies;
+            return foundDevices;
         }
 
         static int Main(string[] args)
@@ -146,20 +146,20 @@ namespace ModelCheckUtility
                 bool CheckCMDMODEL = true;
                 bool ISOEMDevice = true;
                 bool CheckSettingsFlagsForOnlyModels = false;
-                bool deviceOnline = false;
+                bool checkRSLevel = false;
                 DetectionFlags flag = DetectionFlags.ReadySHAREAndUPnp;
-                List<string> lisrofModels = new List<string>();
-                int models = 8;
+                List<string> settingsModels = new List<string>();
+                int requiredLevel = 8;
                 string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModelCheckSettings.xml");
 
-                string jsonFilePath = string.Empty;
+                string settingsPageUrl = string.Empty;
                 List<string> targetModels = new List<string>();
                 string outputXMLFilePath = string.Empty;
                 for (int i = 0; i < args.Length; i++)
                 {
                     if (args[i] == "-u")
                     {
-                        jsonFilePath = args[++i];
+                        settingsPageUrl = args[++i];
                     }
                     else if (args[i] == "-m")
                     {
@@ -171,7 +171,7 @@ namespace ModelCheckUtility
                     }
                 }
 
-                if (string.IsNullOrEmpty(jsonFilePath) || targetModels.Count == 0)
+                if (string.IsNullOrEmpty(settingsPageUrl) || targetModels.Count == 0)
                 {
                     return 2;
                 }
@@ -186,11 +186,11 @@ namespace ModelCheckUtility
                     flags = int.Parse(flagsNode.InnerText);//e.g 5 for 101
                     CheckCMDMODEL = (flags & (int)Flags.CheckCMDModel) == (int)Flags.CheckCMDModel;
                     CheckSettingsFlagsForOnlyModels = (flags & (int)Flags.CheckOnlySettingsModels) == (int)Flags.CheckOnlySettingsModels;
-                    deviceOnline = (flags & (int)Flags.CheckRSLevel) == (int)Flags.CheckRSLevel;
-                    if (deviceOnline)
+                    checkRSLevel = (flags & (int)Flags.CheckRSLevel) == (int)Flags.CheckRSLevel;
+                    if (checkRSLevel)
                     {
                         flagsNode = document.SelectSingleNode("Settings/ReadyShareSupportedLevel");
-                        models = int.Parse(flagsNode.InnerText);
+                        requiredLevel = int.Parse(flagsNode.InnerText);
                     }
 
                     XmlNode flagsforDeviceType = document.SelectSingleNode("Settings/SupportedDevices");
@@ -212,7 +212,7 @@ namespace ModelCheckUtility
                                     string inner = modelNode.InnerText;
                                     if (!string.IsNullOrEmpty(inner))
                                     {
-                                        lisrofModels.Add(inner.ToLower());
+                                        settingsModels.Add(inner.ToLower());
                                     }
                                 }
                             }
@@ -227,7 +227,7 @@ namespace ModelCheckUtility
                 string fullText = "";
                 try
                 {
-                    fullText = client.DownloadString(jsonFilePath);
+                    fullText = client.DownloadString(settingsPageUrl);
                 }
                 catch (Exception)
                 {
@@ -263,7 +263,7 @@ namespace ModelCheckUtility
                 }
 
                 //get the host name from the URL address
-                string hostname = jsonFilePath.Substring(jsonFilePath.IndexOf("//")+2);
+                string hostname = settingsPageUrl.Substring(settingsPageUrl.IndexOf("//")+2);
                 hostname = hostname.Substring(0, hostname.IndexOf("/"));
 
 
@@ -354,7 +354,7 @@ namespace ModelCheckUtility
                     {
                         if (CheckSettingsFlagsForOnlyModels)
                         {
-                            if (lisrofModels.Contains(model.ToLower()) && (!deviceOnline || ((actual & models) == models)))
+                            if (settingsModels.Contains(model.ToLower()) && (!checkRSLevel || ((actual & requiredLevel) == requiredLevel)))
                             {
                                 isOEM = true;
                                 writeAttributes = false;
@@ -362,9 +362,9 @@ namespace ModelCheckUtility
                         }
                         else
                         {
-                            if (!CheckCMDMODEL || targetModels.Contains(model.ToLower()) || lisrofModels.Contains(model.ToLower()))
+                            if (!CheckCMDMODEL || targetModels.Contains(model.ToLower()) || settingsModels.Contains(model.ToLower()))
                             {
-                                if (!deviceOnline || ((actual & models) == models))
+                                if (!checkRSLevel || ((actual & requiredLevel) == requiredLevel))
                                 {
                                     isOEM = true;
                                     writeAttributes = false;
@@ -386,16 +386,16 @@ namespace ModelCheckUtility
                             isOEM = true;
                             if (CheckSettingsFlagsForOnlyModels)
                             {
-                                if (lisrofModels.Contains(model.ToLower()) && (!deviceOnline || ((actual & models) == models)))
+                                if (settingsModels.Contains(model.ToLower()) && (!checkRSLevel || ((actual & requiredLevel) == requiredLevel)))
                                 {
                                     writeAttributes = false;
                                 }
                             }
                             else
                             {
-                                if (!CheckCMDMODEL || targetModels.Contains(model.ToLower()) || lisrofModels.Contains(model.ToLower()))
+                                if (!CheckCMDMODEL || targetModels.Contains(model.ToLower()) || settingsModels.Contains(model.ToLower()))
                                 {
-                                    if (!deviceOnline || ((actual & models) == models))
+                                    if (!checkRSLevel || ((actual & requiredLevel) == requiredLevel))
                                     {
                                         writeAttributes = false;
                                     }
