@@ -182,8 +182,7 @@ namespace ModelCheckUtility
                     document.XmlResolver = null;
                     document.Load(filePath);
                     XmlNode flagsNode = document.SelectSingleNode("Settings/Flag");
-                    int flags = 0;
-                    flags = int.Parse(flagsNode.InnerText);//e.g 5 for 101
+                    int flags = int.Parse(flagsNode.InnerText);//e.g 5 for 101
                     CheckCMDMODEL = (flags & (int)Flags.CheckCMDModel) == (int)Flags.CheckCMDModel;
                     CheckSettingsFlagsForOnlyModels = (flags & (int)Flags.CheckOnlySettingsModels) == (int)Flags.CheckOnlySettingsModels;
                     checkRSLevel = (flags & (int)Flags.CheckRSLevel) == (int)Flags.CheckRSLevel;
@@ -281,7 +280,7 @@ namespace ModelCheckUtility
                                 case System.Net.Sockets.AddressFamily.InterNetwork:
                                     {
                                         byte[] macAddr = new byte[6];
-                                        int macAddrLen = (int)macAddr.Length;
+                                        int macAddrLen = macAddr.Length;
                                         SendARP((int)ip.Address, 0, macAddr, ref macAddrLen);
                                         string mac = BitConverter.ToString(macAddr, 0, macAddrLen);
                                         ipMacPairs[ip.ToString()] = mac;
@@ -307,7 +306,7 @@ namespace ModelCheckUtility
                     {
                         for (int i = 0; i < ipMacPairs.Count; i++)
                         {
-                            string[] keys = new string[(ipMacPairs.Count)];
+                            string[] keys = new string[ipMacPairs.Count];
                             ipMacPairs.Keys.CopyTo(keys, 0);
                             string searchPath = "\\\\" + keys[i] + "\\";
                             ShareCollection shares = ShareCollection.GetShares(searchPath);
@@ -428,7 +427,7 @@ namespace ModelCheckUtility
                                     writer.WriteStartElement("IPAddresses");
                                     for (int i = 0; i < ipMacPairs.Count; i++)
                                     {
-                                        string[] keys = new string[(ipMacPairs.Count)];
+                                        string[] keys = new string[ipMacPairs.Count];
                                         ipMacPairs.Keys.CopyTo(keys, 0);
                                         string ip = keys[i];
                                         if (!string.IsNullOrEmpty(ip))
